@@ -236,10 +236,9 @@ namespace SelroLix.NSPK
                 System.ComponentModel.ISynchronizeInvoke isync = null;
                 try
                 {
-                    // The cast reads the target of the whole delegate, which for a multicast
-                    // delegate is the target of its last handler, not of _del. A failed cast falls
-                    // back to a direct call.
-                    isync = (System.ComponentModel.ISynchronizeInvoke)del.Target;
+                    // The cast reads the target of this handler, _del. A failed cast falls back to
+                    // a direct call.
+                    isync = (System.ComponentModel.ISynchronizeInvoke)_del.Target;
                 }
                 catch
                 {
