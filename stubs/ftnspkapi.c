@@ -66,7 +66,7 @@ typedef void (*LPFNNSPKEVENTS)(uint32_t Event, void *Value, void *Context);
 #define DEFAULT_TCP_PORT 7000
 
 /* A port made through this API: a shared physical port, a shared virtual port or a connector. */
-typedef struct { uint32_t type; FTNSPKPShared p; FTNSPKVShared v; FTNSPKConnector c; } PortEntry;
+typedef struct { uint32_t port_no, type; FTNSPKPShared p; FTNSPKVShared v; FTNSPKConnector c; } PortEntry;
 
 static struct { LPFNNSPKEVENTS callback; void *context; } clients[MAX_CLIENTS];
 static PortEntry ports[MAX_PORTS];
@@ -139,12 +139,9 @@ static BOOL physical_listed(uint32_t port_no)
 
 static PortEntry *find_port(uint32_t port_no)
 {
-    for (uint32_t i = 0; i < port_count; i++) {
-        uint32_t n = ports[i].type == PortTypePShared ? ports[i].p.unPortNo
-                   : ports[i].type == PortTypeVShared ? ports[i].v.unPortNo : ports[i].c.unPortNo;
-        if (n == port_no)
+    for (uint32_t i = 0; i < port_count; i++)
+        if (ports[i].port_no == port_no)
             return &ports[i];
-    }
     return NULL;
 }
 
@@ -181,6 +178,7 @@ static PortEntry *add_port(uint32_t port_no, uint32_t type)
     if (port_count == MAX_PORTS) { fail(ErrorApiInternalError); return NULL; }
     PortEntry *p = &ports[port_count++];
     memset(p, 0, sizeof(*p));
+    p->port_no = port_no;
     p->type = type;
     return p;
 }
@@ -274,7 +272,7 @@ BOOL FtNspkGetShared(uint32_t Index, uint32_t *PortNo, BOOL *Selrolix)
     if (!p)
         return fail(ErrorNoMoreItems);
     *Selrolix = p->type == PortTypeVShared;
-    *PortNo = *Selrolix ? p->v.unPortNo : p->p.unPortNo;
+    *PortNo = p->port_no;
     return ok();
 }
 
@@ -289,7 +287,7 @@ BOOL FtNspkGetConnector(uint32_t Index, uint32_t *PortNo)
     PortEntry *p = nth_port(Index, TRUE);
     if (!p)
         return fail(ErrorNoMoreItems);
-    *PortNo = p->c.unPortNo;
+    *PortNo = p->port_no;
     return ok();
 }
 
@@ -396,7 +394,7 @@ BOOL FtNspkFetch(const char *RemoteAddress, uint16_t TcpPort, uint32_t *PortsCou
     fetched_count = 0;
     for (PortEntry *p; (p = nth_port(fetched_count, FALSE)) != NULL; fetched_count++) {
         fetched[fetched_count].physical = p->type == PortTypePShared;
-        fetched[fetched_count].port = p->type == PortTypePShared ? p->p.unPortNo : p->v.unPortNo;
+        fetched[fetched_count].port = p->port_no;
     }
     *PortsCount = fetched_count;
     *RemoteProtoVersion = API_VERSION;
