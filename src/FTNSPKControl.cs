@@ -112,6 +112,7 @@ namespace SelroLix.NSPK
                     case FTNSPKErrorCode.ftnspkErrorAlreadyInitialized:
                         break;
                     default:
+                        Marshal.Release(context);
                         CreateExceptionAndError(FtNspkGetLastError());
                         return (false);
                 }
@@ -122,17 +123,21 @@ namespace SelroLix.NSPK
 
         /// <summary>
         /// The flag is cleared only when the native uninit succeeds, so a failed uninit leaves the
-        /// instance marked as initialized.
+        /// instance marked as initialized. A successful uninit also releases the reference that
+        /// ApiInit took for the native registration.
         /// </summary>
         private void ApiUninit()
         {
             // The same IUnknown for this object is passed as at init, so native code can match it
             // to the registration.
+            IntPtr context = Marshal.GetIUnknownForObject(this);
             if (bApiInitialized &&
-                FtNspkApiUninit(Marshal.GetIUnknownForObject(this)))
+                FtNspkApiUninit(context))
             {
                 bApiInitialized = false;
+                Marshal.Release(context);
             }
+            Marshal.Release(context);
         }
 
         Boolean bApiInitialized;
@@ -157,6 +162,15 @@ namespace SelroLix.NSPK
             {
                 ApiUninit();
             }
+        }
+
+        /// <summary>
+        /// Component.Dispose suppresses the finalizer, so a disposed control uninitializes here.
+        /// </summary>
+        protected override void Dispose(bool disposing)
+        {
+            ApiUninit();
+            base.Dispose(disposing);
         }
 
         /// <summary>
