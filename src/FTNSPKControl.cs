@@ -130,14 +130,16 @@ namespace SelroLix.NSPK
         {
             // The same IUnknown for this object is passed as at init, so native code can match it
             // to the registration.
-            IntPtr context = Marshal.GetIUnknownForObject(this);
-            if (bApiInitialized &&
-                FtNspkApiUninit(context))
+            if (bApiInitialized)
             {
-                bApiInitialized = false;
+                IntPtr context = Marshal.GetIUnknownForObject(this);
+                if (FtNspkApiUninit(context))
+                {
+                    bApiInitialized = false;
+                    Marshal.Release(context);
+                }
                 Marshal.Release(context);
             }
-            Marshal.Release(context);
         }
 
         Boolean bApiInitialized;
