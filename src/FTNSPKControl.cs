@@ -66,7 +66,7 @@ namespace SelroLix.NSPK
         [DllImport(path_dll, EntryPoint = "FtNspkGetInfo", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
         private static extern bool FtNspkGetInfo(ref FTNSPKInfo lpInfo);
         [DllImport(path_dll, EntryPoint = "FtNspkGetErrorMessageW", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
-        private static extern UInt32 FtNspkGetErrorMessageA(FTNSPKErrorCode ErrorCode, IntPtr ErrorMessage, UInt32 MessageLength);
+        private static extern UInt32 FtNspkGetErrorMessageW(FTNSPKErrorCode ErrorCode, IntPtr ErrorMessage, UInt32 MessageLength);
         [DllImport(path_dll, EntryPoint = "FtNspkSharePhysicalEx", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
         private static extern bool FtNspkSharePhysicalEx(ref FTNSPKPShared_struct Port);
         [DllImport(path_dll, EntryPoint = "FtNspkShareVirtualEx", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
@@ -735,7 +735,7 @@ namespace SelroLix.NSPK
             // The length is passed as the byte size of the allocation. If the native side writes
             // wide chars and counts them, the text could overrun a 250-byte buffer above 125
             // chars.
-            UInt32 length = FtNspkGetErrorMessageA(EC, unmanagedErrorMsg, (UInt32)250);
+            UInt32 length = FtNspkGetErrorMessageW(EC, unmanagedErrorMsg, (UInt32)250);
 
             String error = null;
             if (length > 0)
