@@ -735,7 +735,7 @@ namespace SelroLix.NSPK
             // The length is passed as the byte size of the allocation. If the native side writes
             // wide chars and counts them, the text could overrun a 250-byte buffer above 125
             // chars.
-            UInt32 length = FtNspkGetErrorMessageW(EC, unmanagedErrorMsg, (UInt32)250);
+            UInt32 length = FtNspkGetErrorMessageW(EC, unmanagedErrorMsg, (UInt32)MessageBufferSize);
 
             String error = null;
             if (length > 0)
