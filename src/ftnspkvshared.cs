@@ -95,10 +95,10 @@ namespace SelroLix.NSPK
                 // previous address.
                 FRemoteAddress = "";
                 // Stops at the first NUL; if the buffer has none, all 255 characters are taken.
-                for (int n = 0; n < s.cRemoteAddres.Length; n++)
+                for (int n = 0; n < s.cRemoteAddress.Length; n++)
                 {
-                    if (s.cRemoteAddres[n] == 0) break;
-                    FRemoteAddress += s.cRemoteAddres[n];
+                    if (s.cRemoteAddress[n] == 0) break;
+                    FRemoteAddress += s.cRemoteAddress[n];
                 }
                 FExists = s.bExists;
                 FState = s.State;
@@ -133,11 +133,11 @@ namespace SelroLix.NSPK
         public FTNSPKVShared_struct Port;
 
         /// <summary>
-        /// The field name keeps its spelling because only the layout matters to marshaling;
-        /// renaming is harmless, but moving it is not.
+        /// Only the layout matters to marshaling, so renaming this field is harmless, but moving it
+        /// is not.
         /// </summary>
         [MarshalAsAttribute(UnmanagedType.ByValArray, SizeConst = 255)]
-        public char[] cRemoteAddres;
+        public char[] cRemoteAddress;
 
         public bool bExists;
         public bool bEnabled;

@@ -38,7 +38,7 @@ typedef struct {
 typedef struct { uint32_t unPortNo; BOOL bBitrateEmulation; uint32_t Pinout; BOOL bDtrToDcd, bDtrToRi; } FTNSPKVShared;
 
 typedef struct {
-    FTNSPKVShared Port; char cRemoteAddres[255]; BOOL bExists, bEnabled, bOpened;
+    FTNSPKVShared Port; char cRemoteAddress[255]; BOOL bExists, bEnabled, bOpened;
     uint32_t ulPid, ulRemotePortNo, State;
 } FTNSPKVSharedInfo;
 
