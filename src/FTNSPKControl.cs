@@ -227,8 +227,8 @@ namespace SelroLix.NSPK
                     {
                         if (ulValue != IntPtr.Zero)
                         {
-                            FTNSPK_PORTSETTINGS ptrPortSettings = (FTNSPK_PORTSETTINGS)Marshal.PtrToStructure(ulValue, typeof(FTNSPK_PORTSETTINGS));
-                            FTNSPKPortInfo PortInfo = new FTNSPKPortInfo(ref ptrPortSettings);
+                            FTNSPK_PORTSETTINGS portSettings = (FTNSPK_PORTSETTINGS)Marshal.PtrToStructure(ulValue, typeof(FTNSPK_PORTSETTINGS));
+                            FTNSPKPortInfo PortInfo = new FTNSPKPortInfo(ref portSettings);
                             FTNSPKControl.Fire(ctrl.OnPortSettings, true, new object[] { PortInfo });
                         }
                     }
